@@ -1,0 +1,9 @@
+using Crestron.SimplSharp;
+
+namespace Janus.Comms
+{
+    /// <summary>
+    /// Passed when a response comes back to be handled by a device class
+    /// </summary>
+    internal delegate void ReceivedFromHTTPEventHandler(HTTPResp response);
+}

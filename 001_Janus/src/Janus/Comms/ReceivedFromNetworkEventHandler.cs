@@ -1,0 +1,9 @@
+using Crestron.SimplSharp;
+
+namespace Janus.Comms
+{
+    /// <summary>
+    /// A handler/delegate for data received from the device.
+    /// </summary>
+    internal delegate void ReceivedFromNetworkEventHandler(byte[] data);
+}
