@@ -16,7 +16,7 @@ namespace Janus.Comms
     /// <summary>
     /// Response to an HTTP request
     /// </summary>
-    interface HTTPResp
+    public interface HTTPResp
     {
         HTTPReq Request { get; }
 

@@ -5,5 +5,5 @@ namespace Janus.Comms
     /// <summary>
     /// Passed when a response comes back to be handled by a device class
     /// </summary>
-    internal delegate void ReceivedFromHTTPEventHandler(HTTPResp response);
+    public delegate void ReceivedFromHTTPEventHandler(HTTPResp response);
 }

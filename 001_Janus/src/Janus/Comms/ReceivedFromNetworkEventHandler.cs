@@ -5,5 +5,5 @@ namespace Janus.Comms
     /// <summary>
     /// A handler/delegate for data received from the device.
     /// </summary>
-    internal delegate void ReceivedFromNetworkEventHandler(byte[] data);
+    public delegate void ReceivedFromNetworkEventHandler(byte[] data);
 }

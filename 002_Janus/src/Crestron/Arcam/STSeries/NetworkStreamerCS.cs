@@ -212,7 +212,7 @@ namespace Janus.Crestron.Arcam.STSeries
         private void ConnectionStateChanged(int newState, int oldState)
         {
             // Added this to stop it being called too often
-            if (newState == (int)QueueConnectState.CONNECTED)
+            if (newState == (int)MessageHandlerBase.ConnectState.CONNECTED)
             {
                 DBG.d("CONNECTED");
                 if (_connected != true || _connected == null )
@@ -335,7 +335,7 @@ namespace Janus.Crestron.Arcam.STSeries
                     }
                     if (_pollState == 0 || _pollState % 12 == 4)
                     {
-                        queueCommand("\0", "Z", "REQUEST_INPUT_DETECT", highpri);
+                        queueCommand("Z", "ð", "REQUEST_INPUT_DETECT", highpri);
                     }
                 }
                 else

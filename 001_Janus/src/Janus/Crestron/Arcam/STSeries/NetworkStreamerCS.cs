@@ -455,7 +455,7 @@ namespace Janus.Crestron.Arcam.STSeries
                     }
                     if (_pollState == 0 || (_pollState % 12) == 4)
                     {
-                        this.queueCommand("\u0000", "Z", "REQUEST_INPUT_DETECT", pri);                   // p.19
+                        this.queueCommand("Z", "\xf0", "REQUEST_INPUT_DETECT", pri);                   // p.19
                     }
                 }
                 else
