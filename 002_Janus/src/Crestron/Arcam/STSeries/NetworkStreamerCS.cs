@@ -799,7 +799,7 @@ namespace Janus.Crestron.Arcam.STSeries
                 data = data.Substring(1);   // Remove the comms error byte
                 if (tag==null || tag.Length == 0)
                 {
-                    tag = data.Substring(0,1);      // Assume it an ASCII char changed to hex 80 
+                    tag = ((char)byData).ToString();      // the removed selector byte names the field
                 }
             }
             switch (tag)
