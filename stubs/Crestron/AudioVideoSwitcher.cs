@@ -156,24 +156,15 @@ namespace Crestron.RAD.DeviceTypes.AudioVideoSwitcher
 
         protected AAudioVideoSwitcherProtocol(TcpTransport transport, byte id)
         {
-            Transport = transport;
-            Id = id;
         }
 
         public event Action<string> RxOut;
 
         public event Action<bool> ConnectedChanged;
 
-        public TcpTransport Transport { get; private set; }
-        public byte Id { get; private set; }
         public bool EnableLogging { get; set; }
         public Action<string> CustomLogger { get; set; }
         public bool IsConnected { get; private set; }
-
-        public ICollection<AudioVideoExtender> Extenders
-        {
-            get { return _extenders; }
-        }
 
         public virtual void Initialize(object driverData)
         {

@@ -17,25 +17,16 @@ namespace Crestron.RAD.Common.BasicDriver
         public IrCommand(string name, StandardCommandsEnum standardCommand, CommonCommandGroupType group)
         {
             Name = name;
-            StandardCommand = standardCommand;
-            Group = group;
         }
 
         public string Name { get; private set; }
-        public StandardCommandsEnum StandardCommand { get; private set; }
-        public CommonCommandGroupType Group { get; private set; }
     }
 
     public class ValidatedRxData
     {
         public ValidatedRxData(bool ready, string data)
         {
-            Ready = ready;
-            Data = data;
         }
-
-        public bool Ready { get; private set; }
-        public string Data { get; private set; }
     }
 
     public class DatFileRootObject : BaseRootObject
@@ -103,8 +94,6 @@ namespace Crestron.RAD.Common.BasicDriver
 
         public bool DatFileIsAvailable { get; private set; }
 
-        public BaseRootObject DriverData { get; private set; }
-
         public bool EnableLogging
         {
             get { return Logger.LoggingEnabled; }
@@ -133,7 +122,6 @@ namespace Crestron.RAD.Common.BasicDriver
 
         public void Initialize(BaseRootObject rootObject)
         {
-            DriverData = rootObject;
             DatFileIsAvailable = rootObject != null;
             SetDeviceSpecificProperties(rootObject as DatFileRootObject);
             if (IrDriverHasLoaded != null)
@@ -191,26 +179,20 @@ namespace Crestron.RAD.Common.Transports
 {
     /// <summary>
     /// The framework's TCP transport. The receiver driver stops it at once and talks through its
-    /// own connection, so it only keeps its settings.
+    /// own connection, so it never opens one.
     /// </summary>
     public class TcpTransport
     {
         public bool EnableLogging { get; set; }
         public bool EnableRxDebug { get; set; }
         public bool EnableTxDebug { get; set; }
-        public string Address { get; private set; }
-        public int Port { get; private set; }
-        public bool IsStopped { get; private set; }
 
         public void Initialize(Crestron.SimplSharp.IPAddress ipAddress, int port)
         {
-            Address = ipAddress.ToString();
-            Port = port;
         }
 
         public void Stop()
         {
-            IsStopped = true;
         }
     }
 }

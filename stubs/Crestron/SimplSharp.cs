@@ -81,12 +81,6 @@ namespace Crestron.SimplSharp.Net.Http
     /// <summary>The SDK's URL holder, named by the HTTP request wrapper.</summary>
     public class UrlParser
     {
-        public UrlParser(string url)
-        {
-            Url = new Uri(url);
-        }
-
-        public Uri Url { get; private set; }
     }
 }
 

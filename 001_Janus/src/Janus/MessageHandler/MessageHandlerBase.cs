@@ -40,11 +40,6 @@ namespace Janus.MessageHandler
             _timeoutTimer.Callback = onTimeout;
         }
 
-        public ConnectState State
-        {
-            get { return _state; }
-        }
-
         public void Initialize(CommsInterface comms)
         {
             _comms = comms;
