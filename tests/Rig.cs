@@ -98,11 +98,6 @@ namespace Tests
             get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
         }
 
-        public int Clients
-        {
-            get { lock (_clients) return _clients.Count(c => c.Connected); }
-        }
-
         private void Accept()
         {
             try

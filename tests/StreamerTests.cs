@@ -38,8 +38,16 @@ namespace Tests
                 Assert.True(Rig.Wait(() => device.Unit.Volume == 50));
                 device.Drop();
                 Assert.True(rig.Saw("s2=DISCONNECTED"));
-                rig.Joins.Clear();
+                lock (rig.Joins) rig.Joins.Clear();
                 Assert.True(rig.Saw("s2=CONNECTED", 6000));
+                rig.Streamer.Disconnect();
+                Assert.True(rig.Saw("s2=DISCONNECTED"));
+                lock (rig.Joins) rig.Joins.Clear();
+                rig.Streamer.Connect();
+                Assert.True(rig.Saw("s2=CONNECTED"));
+                rig.Streamer.ConsoleCommand("debug on");
+                Assert.True(lib002::Janus.Debug.Debug.Enabled);
+                rig.Streamer.ConsoleCommand("debug off");
             }
         }
 
