@@ -7,24 +7,10 @@ using System;
 using System.Collections.Generic;
 using Crestron.RAD.Common;
 using Crestron.RAD.Common.BasicDriver;
-using Crestron.RAD.Common.Converters;
 using Crestron.RAD.Common.Transports;
 using Crestron.RAD.DeviceTypes.AudioVideoSwitcher.Extender;
 using Crestron.RAD.DeviceTypes.AudioVideoSwitcher.RootObject;
 using Newtonsoft.Json;
-
-namespace Crestron.RAD.Common.Converters
-{
-    internal static class DriverJson
-    {
-        internal static AudioVideoSwitcherRootObject Read(string json)
-        {
-            var settings = new JsonSerializerSettings();
-            settings.Converters.Add(new Newtonsoft.Json.Converters.StringEnumConverter());
-            return JsonConvert.DeserializeObject<AudioVideoSwitcherRootObject>(json, settings);
-        }
-    }
-}
 
 namespace Crestron.RAD.DeviceTypes.AudioVideoSwitcher.RootObject
 {
@@ -132,7 +118,7 @@ namespace Crestron.RAD.DeviceTypes.AudioVideoSwitcher
 
         public void ConvertJsonFileToDriverData(string jsonString)
         {
-            AudioVideoSwitcherData = DriverJson.Read(jsonString);
+            AudioVideoSwitcherData = JsonConvert.DeserializeObject<AudioVideoSwitcherRootObject>(jsonString, new Newtonsoft.Json.Converters.StringEnumConverter());
         }
 
         protected void SendRxOut(string message)
