@@ -26,6 +26,17 @@ namespace Tests
         }
 
         [Fact]
+        public void HomePollAsksTheUnitForInputDetect()
+        {
+            using (var rig = new Rig())
+            {
+                rig.Streamer.limitPoll = 1;
+                rig.Streamer.CreateSerialConnection(99, 99, 99);
+                Assert.True(rig.Sent("21 01 5A 01 F0 0D") && rig.Saw("d10=1"));
+            }
+        }
+
+        [Fact]
         public void TcpConnectionIsReportedAndRestoredAfterADrop()
         {
             using (var device = new Device(0))
@@ -132,7 +143,7 @@ namespace Tests
                 rig.Streamer.OnCompleteMessageReceived(1, 0x1C, "\x03", "");
                 rig.Streamer.OnCompleteMessageReceived(1, (byte)'X', "\x09", "");
                 rig.Streamer.OnCompleteMessageReceived(1, (byte)'Z', "\x01", "");
-                Assert.Equal(new[] { "d40=0", "d41=0", "d42=0", "d43=1", "a14=0", "a10=1" }, rig.Joins);
+                Assert.Equal(new[] { "d40=0", "d41=0", "d42=0", "d43=1", "a14=0", "d10=1" }, rig.Joins);
                 rig.Streamer.OnCompleteMessageReceived(1, 0x0D, "\x21", "");
                 Assert.True(rig.Saw("s6=33%") && rig.Saw("a1=33"));
             }

@@ -770,7 +770,7 @@ namespace Janus.Crestron.Arcam.STSeries
             DBG.d("handleInputDetectFB: " + mode);
             // Demodulator in ANALOG INPUT Detection
             UInt16 value = Convert.ToUInt16(mode);
-            AnalogOutCallbackFn((ushort)DigitalJoin.INPUT_DETECTED_IS_SELECTED, (ushort)value);
+            DigitalOutCallbackFn((ushort)DigitalJoin.INPUT_DETECTED_IS_SELECTED, (ushort)value);
         }
 
         private void handleAutoShutdownFB(char mode)
@@ -892,6 +892,14 @@ namespace Janus.Crestron.Arcam.STSeries
 
             DBG.i("CreateTCPConnection,  " + Ip_Address + " port = " + Port);
 
+            if (_msgHandlerNew != null)
+            {
+                _msgHandlerNew.CloseComms();
+                _msgHandlerNew.Dispose();
+            }
+            if (comms != null)
+                comms.Dispose();
+
             comms = new TCPSocketClient();
             comms.Initialise(Ip_Address, Port, 32000);
             _msgHandlerNew = new NetworkStreamerMsgHandler(this);
@@ -940,6 +948,9 @@ namespace Janus.Crestron.Arcam.STSeries
         {
             if (!disposed)
             {
+                _netPollTimer.Stop();
+                _sourceTimer.Stop();
+                _volTimer.Stop();
                 if (_msgHandlerNew != null)
                 {
                     _msgHandlerNew.CloseComms();

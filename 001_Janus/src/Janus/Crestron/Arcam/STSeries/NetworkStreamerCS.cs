@@ -1054,7 +1054,7 @@ namespace Janus.Crestron.Arcam.STSeries
         {
             DBG.d("handleInputDetectFB: " + mode);
             ushort state = Convert.ToUInt16(mode);
-            this.AnalogOutCallbackFn((ushort)DigitalJoin.INPUT_DETECTED_IS_SELECTED, state);
+            this.DigitalOutCallbackFn((ushort)DigitalJoin.INPUT_DETECTED_IS_SELECTED, state);
         }
 
         private void handleAutoShutdownFB(char mode)
@@ -1282,6 +1282,18 @@ namespace Janus.Crestron.Arcam.STSeries
                 DBG.i("CreateTCPConnection,  " + Ip_Address + " port = " + Port.ToString());
             }
 
+            // An earlier handler and TCP client are closed and released before they are replaced.
+            if (_msgHandlerNew != null)
+            {
+                _msgHandlerNew.CloseComms();
+                _msgHandlerNew.Dispose();
+            }
+
+            if (comms != null)
+            {
+                comms.Dispose();
+            }
+
             // create a normal TCP Socket connection
             comms = new TCPSocketClient();
             comms.Initialise(Ip_Address, Port, 32000); // 32KB receive buffer
@@ -1359,10 +1371,15 @@ namespace Janus.Crestron.Arcam.STSeries
         /// <param name="disposing"></param>
         protected virtual void Dispose(bool disposing)
         {
-            // The disposed flag makes a second call do nothing. The handler's comms are closed
-            // before the handler is disposed, and then the TCP client is released.
+            // The disposed flag makes a second call do nothing. The timers are stopped, the
+            // handler's comms are closed before the handler is disposed, and then the TCP client
+            // is released.
             if (!disposed)
             {
+                this._netPollTimer.Stop();
+                this._sourceTimer.Stop();
+                this._volTimer.Stop();
+
                 if (_msgHandlerNew != null)
                 {
                     _msgHandlerNew.CloseComms();
