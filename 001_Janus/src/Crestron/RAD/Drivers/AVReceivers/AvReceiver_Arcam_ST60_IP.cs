@@ -276,13 +276,13 @@ namespace Crestron.RAD.Drivers.AVReceivers
 
         public override void ExtenderMuteOn(AudioVideoExtender extender)
         {
-			Log(String.Format("MuteOn"));
+			Log("MuteOn");
 			instance.fnMute("MUTE ON");
         }
 
         public override void ExtenderMuteOff(AudioVideoExtender extender)
         {
-			Log(String.Format("MuteOff"));
+			Log("MuteOff");
 			instance.fnMute("MUTE OFF");
         }
 
@@ -305,7 +305,7 @@ namespace Crestron.RAD.Drivers.AVReceivers
 
         public override void ExtenderPressVolumeDown(AudioVideoExtender extender)
         {
-            instance.fnVolumeInc("DOWN");;
+            instance.fnVolumeInc("DOWN");
         }
 		
 
@@ -338,15 +338,13 @@ namespace Crestron.RAD.Drivers.AVReceivers
 
         internal uint ConvertVolumeToUint(double value, uint outputMin, uint outputMax)
         {
-            double result = 0;
             // Input range
             uint inputMin = 0;
             uint inputMax = 100;
 
             // Linear map from 0–100 to the output range, rounded to nearest: 25 into 0–99 gives
             // 24.75, returned as 25.
-            result = Math.Round((value - inputMin) * (outputMax - outputMin) / (inputMax - inputMin) + outputMin);
-            return (uint)result;
+            return (uint)Math.Round((value - inputMin) * (outputMax - outputMin) / (inputMax - inputMin) + outputMin);
         }
 		
 		/* Scales a raw value from one range to another*/
@@ -361,11 +359,10 @@ namespace Crestron.RAD.Drivers.AVReceivers
             // Float arithmetic throughout, so a zero-width source range yields infinity or NaN
             // rather than an exception.
             var srcRange = rawMax - rawMin;
-            var tgrtRange = scaledMax - scaledMin;
+            var targetRange = scaledMax - scaledMin;
 			
             //calculation to figure out where the new point falls inside of the new range
-			var raw2 = (raw - rawMin) * (tgrtRange / srcRange) + scaledMin;
-            return raw2;
+			return (raw - rawMin) * (targetRange / srcRange) + scaledMin;
         }
 		
 ////////////////////////END CONVERSION////////////////////////////////// 
@@ -375,8 +372,7 @@ namespace Crestron.RAD.Drivers.AVReceivers
 		internal ValidatedRxData DriverValidateResponse(string buffer, CommonCommandGroupType commandGroup)
         {
             // Returns an invalid result with empty data for every buffer and command group.
-            var vdata = new ValidatedRxData(false, string.Empty);
-            return vdata;
+            return new ValidatedRxData(false, string.Empty);
         }
 		
     }
