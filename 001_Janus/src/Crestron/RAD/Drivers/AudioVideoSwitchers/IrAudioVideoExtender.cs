@@ -27,8 +27,8 @@ namespace Crestron.RAD.Drivers.AudioVideoSwitchers
     /// </summary>
     internal class IrAudioVideoExtender : IAudioVideoExtender, Crestron.RAD.Common.Interfaces.IAudioVideoSwitchingCapabilities, Crestron.RAD.Common.Interfaces.IPower, Crestron.RAD.Common.Interfaces.IPower2, Crestron.RAD.Common.Interfaces.IVolume, Crestron.RAD.Common.Interfaces.IVolume2, Crestron.RAD.Common.Interfaces.IAudio, Crestron.RAD.Common.Interfaces.IAudio2, Crestron.RAD.Common.Interfaces.IAudio3, Crestron.RAD.Common.Interfaces.ISpeakerProtect, Crestron.DeviceDrivers.API.IDeviceCapability, IDisposable
     {
-        internal string _internalId;
-        internal string NumberAsString { get { return _internalId; } set { _internalId = value; } }
+        internal string _numberAsString;
+        internal string NumberAsString { get { return _numberAsString; } set { _numberAsString = value; } }
         /// <summary>
         /// May be null. Every caller of LogUnsupportedFeature checks it first, because that method
         /// dereferences it without a check.

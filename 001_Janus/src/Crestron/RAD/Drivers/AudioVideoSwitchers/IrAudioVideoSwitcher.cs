@@ -154,10 +154,9 @@ namespace Crestron.RAD.Drivers.AudioVideoSwitchers
 
 		private IrAudioVideoExtender CreateAudioVideoExtender(int index, DatFileAudioVideoExtender datFileExtender)
 		{
-			IrAudioVideoExtender extender = null;
 			// Copies the data file fields one to one; only NumberAsString is derived, from the
 			// position and type.
-			extender = new IrAudioVideoExtender(Logger)
+			return new IrAudioVideoExtender(Logger)
 			{
 				AudioInputDetails = datFileExtender.connections.inputs.audio,
 				AudioOutputDetails = datFileExtender.connections.outputs.audio,
@@ -170,7 +169,6 @@ namespace Crestron.RAD.Drivers.AudioVideoSwitchers
 				VideoOutputDetails = datFileExtender.connections.outputs.video,
 				NumberAsString = CreateExtenderNumberAsString(index, datFileExtender.type)
 			};
-			return extender;
 		}
 
 		/// <summary>
