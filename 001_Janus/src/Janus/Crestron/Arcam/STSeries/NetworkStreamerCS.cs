@@ -56,8 +56,8 @@ namespace Janus.Crestron.Arcam.STSeries
         public enum SerialJoin : ushort
         {
             /// <summary>
-            /// serialOut and SendConnStatus pass the literals 1 and 2, which equal SERIAL_TX and
-            /// CONNECTION_STATUS, so renumbering these members does not move those two outputs.
+            /// serialOut sends outgoing frames on SERIAL_TX, and SendConnStatus the link state on
+            /// CONNECTION_STATUS.
             /// </summary>
             SERIAL_TX = 1,
             CONNECTION_STATUS = 2,
@@ -79,7 +79,7 @@ namespace Janus.Crestron.Arcam.STSeries
         public enum DigitalJoin : ushort
         {
             /// <summary>
-            /// SendConnStatus drives digital join 1 as a literal, which matches CONNECTED.
+            /// SendConnStatus drives it high while the link is up.
             /// </summary>
             CONNECTED = 1,
             UNIT_IS_ON = 2,
@@ -285,7 +285,7 @@ namespace Janus.Crestron.Arcam.STSeries
         /// </summary>
         private void serialOut(SimplSharpString strMessage)
         {
-            StrOutCallbackFn(1, strMessage);
+            StrOutCallbackFn((ushort)SerialJoin.SERIAL_TX, strMessage);
         }
 
         /// <summary>
@@ -302,8 +302,8 @@ namespace Janus.Crestron.Arcam.STSeries
 
         private void SendConnStatus(SimplSharpString connStatus, ushort connState)
         {
-            StrOutCallbackFn(2, connStatus);
-            DigitalOutCallbackFn(1, connState);
+            StrOutCallbackFn((ushort)SerialJoin.CONNECTION_STATUS, connStatus);
+            DigitalOutCallbackFn((ushort)DigitalJoin.CONNECTED, connState);
         }
 
         /// <summary>
@@ -519,8 +519,7 @@ namespace Janus.Crestron.Arcam.STSeries
         /// <returns></returns>
         private string createCommand(string commandCode, String data) 
         {
-            string cmd = "!\x01" + commandCode + (char)data.Length + data + "\x0D"; 
-            return cmd;
+            return "!\x01" + commandCode + (char)data.Length + data + "\x0D";
         }
 
         /// <summary>
@@ -792,13 +791,13 @@ namespace Janus.Crestron.Arcam.STSeries
 
             if (cmd == "MUTE ON")
             {
-                this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_ON, (ushort)1);
-                this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_OFF, (ushort)0);
+                this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_ON, 1);
+                this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_OFF, 0);
             }
             else if (cmd == "MUTE OFF")
             {
-                this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_ON, (ushort)0);
-                this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_OFF, (ushort)1);
+                this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_ON, 0);
+                this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_OFF, 1);
             }
         }
         #endregion
@@ -1040,8 +1039,8 @@ namespace Janus.Crestron.Arcam.STSeries
                         }
                     case ("\x01"):
                         {
-                            this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_ON, (ushort)0);
-                            this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_OFF, (ushort)1);
+                            this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_ON, 0);
+                            this.DigitalOutCallbackFn((ushort)DigitalJoin.MUTE_IS_OFF, 1);
                             _muteState = false;
                             break;
                         }
@@ -1202,7 +1201,7 @@ namespace Janus.Crestron.Arcam.STSeries
         {
             //Set the volume limits
             this.queueCommand("e", ((char)_maxTurnOnVol).ToString(), "MAX_TURN_ON_VOL", 1);
-            this.queueCommand("g", ((char)_maxTurnOnSteamingVol).ToString(), "MAX_TURN_ON_STEAMING_VOL", 1);
+            this.queueCommand("g", ((char)_maxTurnOnStreamingVol).ToString(), "MAX_TURN_ON_STREAMING_VOL", 1);
             this.queueCommand("f", ((char)_maxVol).ToString(), "MAX_VOL", 1);
         }
 
@@ -1249,7 +1248,7 @@ namespace Janus.Crestron.Arcam.STSeries
         /// call.
         /// </summary>
         private int _maxTurnOnVol = 99;
-        private int _maxTurnOnSteamingVol = 99;
+        private int _maxTurnOnStreamingVol = 99;
         private int _maxVol = 99;
 
         /// <summary>
@@ -1262,12 +1261,12 @@ namespace Janus.Crestron.Arcam.STSeries
         /// <summary>
         /// Used to externally create the TCP connection at runtime.
         /// </summary>
-        public void CreateTCPConnection(string Ip_Address, ushort Port, int maxTurnOnVol, int maxTurnOnSteamingVol, int maxVol)
+        public void CreateTCPConnection(string Ip_Address, ushort Port, int maxTurnOnVol, int maxTurnOnStreamingVol, int maxVol)
         {
             // The limits are stored before the address check, so they take effect even when the
             // call returns early.
             _maxTurnOnVol = maxTurnOnVol;
-            _maxTurnOnSteamingVol = maxTurnOnSteamingVol;
+            _maxTurnOnStreamingVol = maxTurnOnStreamingVol;
             _maxVol = maxVol;
 
 
@@ -1319,11 +1318,11 @@ namespace Janus.Crestron.Arcam.STSeries
         /// check. Outgoing bytes leave through serialOut on join 1, and incoming bytes arrive
         /// through SetSerialRx.
         /// </summary>
-        public void CreateSerialConnection(int maxTurnOnVol, int maxTurnOnSteamingVol,
+        public void CreateSerialConnection(int maxTurnOnVol, int maxTurnOnStreamingVol,
             int maxVol)
         {
             this._maxTurnOnVol = maxTurnOnVol;
-            this._maxTurnOnSteamingVol = maxTurnOnSteamingVol;
+            this._maxTurnOnStreamingVol = maxTurnOnStreamingVol;
             this._maxVol = maxVol;
 
             _serialPort = new J_SerialPort();
