@@ -177,7 +177,7 @@ namespace Janus.Crestron.Arcam.STSeries
         private string _targetSource = "";
         private int _targetSourceCheck;
         private int _maxTurnOnVol = 99;
-        private int _maxTurnOnSteamingVol = 99;
+        private int _maxTurnOnStreamingVol = 99;
         private int _maxVol = 99;
         private Dictionary<string, bool> _levelRequestPending = new Dictionary<string, bool>();
         private ushort _masterVol1FB;
@@ -192,7 +192,7 @@ namespace Janus.Crestron.Arcam.STSeries
         // send serial driver data
         private void serialOut(SimplSharpString strMessage)
         {
-            StrOutCallbackFn(1, strMessage);
+            StrOutCallbackFn((ushort)SerialJoin.SERIAL_TX, strMessage);
            
  
 
@@ -205,8 +205,8 @@ namespace Janus.Crestron.Arcam.STSeries
 
         private void SendConnStatus(SimplSharpString connStatus, ushort connState)
         {
-               StrOutCallbackFn(2, connStatus);
-               DigitalOutCallbackFn(1, connState);
+               StrOutCallbackFn((ushort)SerialJoin.CONNECTION_STATUS, connStatus);
+               DigitalOutCallbackFn((ushort)DigitalJoin.CONNECTED, connState);
         }
 
         private void ConnectionStateChanged(int newState, int oldState)
@@ -386,8 +386,7 @@ namespace Janus.Crestron.Arcam.STSeries
 
         private string createCommand(string commandCode, string data)
         {
-            var cmd = "!" + ((char)1).ToString() + commandCode + (char)data.Length + data + (char)13;
-            return cmd;
+            return "!" + (char)1 + commandCode + (char)data.Length + data + (char)13;
         }
 
         public void queueCommand(string commandCode, string data, string tag)
@@ -510,13 +509,13 @@ namespace Janus.Crestron.Arcam.STSeries
 
         public void fnSetVolume(ushort volume)
         {
-            if (valueCheck((int)volume, (int)Volume.MAX, (int)Volume.MIN))
+            if (valueCheck(volume, (int)Volume.MAX, (int)Volume.MIN))
             {
                  string volString = ((char)volume).ToString();
                 _levelRequestPending["VOL"] = true;
                 queueCommand("\x0d", volString, "VOLUME CHANGE", 1);
                 // Update variable
-                _masterVol1 = ((ushort)volume);
+                _masterVol1 = volume;
                 // Send analog feedback
                 AnalogOutCallbackFn((ushort)AnalogJoin.VOLUME, _masterVol1);
                 StrOutCallbackFn((ushort)SerialJoin.VOLUME_TXT, volume.ToString());
@@ -565,12 +564,12 @@ namespace Janus.Crestron.Arcam.STSeries
                     break;
             }
             queueRC5Command(RC5_DATA[act], "MUTE");
-            if (act.ToString() == "MUTE ON")
+            if (act == "MUTE ON")
             {
                 DigitalOutCallbackFn(((ushort)DigitalJoin.MUTE_IS_ON), 1);
                 DigitalOutCallbackFn(((ushort)DigitalJoin.MUTE_IS_OFF), 0);
             }
-            else if (act.ToString() == "MUTE OFF")
+            else if (act == "MUTE OFF")
             {
                 DigitalOutCallbackFn(((ushort)DigitalJoin.MUTE_IS_ON), 0);
                 DigitalOutCallbackFn(((ushort)DigitalJoin.MUTE_IS_OFF), 1);
@@ -740,7 +739,7 @@ namespace Janus.Crestron.Arcam.STSeries
         {
             _volTimer.Stop();
             StrOutCallbackFn((ushort)SerialJoin.VOLUME_TXT, (_masterVol1FB.ToString()+"%"));
-            _masterVol1 = (ushort) _masterVol1FB;
+            _masterVol1 = _masterVol1FB;
             AnalogOutCallbackFn((ushort)AnalogJoin.VOLUME, _masterVol1FB);
         }
 
@@ -770,7 +769,7 @@ namespace Janus.Crestron.Arcam.STSeries
             DBG.d("handleInputDetectFB: " + mode);
             // Demodulator in ANALOG INPUT Detection
             UInt16 value = Convert.ToUInt16(mode);
-            DigitalOutCallbackFn((ushort)DigitalJoin.INPUT_DETECTED_IS_SELECTED, (ushort)value);
+            DigitalOutCallbackFn((ushort)DigitalJoin.INPUT_DETECTED_IS_SELECTED, value);
         }
 
         private void handleAutoShutdownFB(char mode)
@@ -864,7 +863,7 @@ namespace Janus.Crestron.Arcam.STSeries
             // SOME of these might not be needed for this device,but driver is same as other zone units
 
             queueCommand("e", ((char)_maxTurnOnVol).ToString(), "MAX_TURN_ON_VOL", 1);
-            queueCommand("g", ((char)_maxTurnOnSteamingVol).ToString(), "MAX_TURN_ON_STEAMING_VOL", 1);
+            queueCommand("g", ((char)_maxTurnOnStreamingVol).ToString(), "MAX_TURN_ON_STREAMING_VOL", 1);
             queueCommand("f", ((char)_maxVol).ToString(), "MAX_VOL", 1);
         }
 
@@ -878,10 +877,10 @@ namespace Janus.Crestron.Arcam.STSeries
         }
 
        
-        public void CreateTCPConnection(string Ip_Address, ushort Port, int maxTurnOnVol, int maxTurnOnSteamingVol, int maxVol)
+        public void CreateTCPConnection(string Ip_Address, ushort Port, int maxTurnOnVol, int maxTurnOnStreamingVol, int maxVol)
         {
             _maxTurnOnVol = maxTurnOnVol;
-            _maxTurnOnSteamingVol = maxTurnOnSteamingVol;
+            _maxTurnOnStreamingVol = maxTurnOnStreamingVol;
             _maxVol = maxVol;
 
             if (!validateIPv4Address(Ip_Address))
@@ -911,10 +910,10 @@ namespace Janus.Crestron.Arcam.STSeries
             Poll();
         }
 
-        public void CreateSerialConnection(int maxTurnOnVol, int maxTurnOnSteamingVol, int maxVol)
+        public void CreateSerialConnection(int maxTurnOnVol, int maxTurnOnStreamingVol, int maxVol)
         {
             _maxTurnOnVol = maxTurnOnVol;
-            _maxTurnOnSteamingVol = maxTurnOnSteamingVol;
+            _maxTurnOnStreamingVol = maxTurnOnStreamingVol;
             _maxVol = maxVol;
 
             _serialPort = new J_SerialPort();
