@@ -795,7 +795,7 @@ namespace Janus.Crestron.Arcam.STSeries
             byte byData = (data.Length > 0) ? Convert.ToByte(data[0]) : (byte)0x00;
             if (byData >= 0xF0 && byData <= 0xF5)
             {
-                data = data.Substring(1);   // Remove the comms error byte
+                data = data.Substring(1);   // Remove the selector byte
                 if (tag==null || tag.Length == 0)
                 {
                     tag = ((char)byData).ToString();      // the removed selector byte names the field
@@ -891,13 +891,7 @@ namespace Janus.Crestron.Arcam.STSeries
 
             DBG.i("CreateTCPConnection,  " + Ip_Address + " port = " + Port);
 
-            if (_msgHandlerNew != null)
-            {
-                _msgHandlerNew.CloseComms();
-                _msgHandlerNew.Dispose();
-            }
-            if (comms != null)
-                comms.Dispose();
+            releaseComms();
 
             comms = new TCPSocketClient();
             comms.Initialise(Ip_Address, Port, 32000);
@@ -936,6 +930,17 @@ namespace Janus.Crestron.Arcam.STSeries
             return ipvalidator.Match(address).Success;
         }
 
+        private void releaseComms()
+        {
+            if (_msgHandlerNew != null)
+            {
+                _msgHandlerNew.CloseComms();
+                _msgHandlerNew.Dispose();
+            }
+            if (comms != null)
+                comms.Dispose();
+        }
+
         private bool disposed;
         public void Dispose()
         {
@@ -950,13 +955,7 @@ namespace Janus.Crestron.Arcam.STSeries
                 _netPollTimer.Stop();
                 _sourceTimer.Stop();
                 _volTimer.Stop();
-                if (_msgHandlerNew != null)
-                {
-                    _msgHandlerNew.CloseComms();
-                    _msgHandlerNew.Dispose();
-                }
-                if (comms != null)
-                    comms.Dispose();
+                releaseComms();
                 disposed = true;
             }
         }

@@ -1282,16 +1282,7 @@ namespace Janus.Crestron.Arcam.STSeries
             }
 
             // An earlier handler and TCP client are closed and released before they are replaced.
-            if (_msgHandlerNew != null)
-            {
-                _msgHandlerNew.CloseComms();
-                _msgHandlerNew.Dispose();
-            }
-
-            if (comms != null)
-            {
-                comms.Dispose();
-            }
+            releaseComms();
 
             // create a normal TCP Socket connection
             comms = new TCPSocketClient();
@@ -1348,6 +1339,23 @@ namespace Janus.Crestron.Arcam.STSeries
             return match.Success;
         }
 
+        /// <summary>
+        /// Closes the handler's comms before the handler is disposed, then releases the TCP client.
+        /// </summary>
+        private void releaseComms()
+        {
+            if (_msgHandlerNew != null)
+            {
+                _msgHandlerNew.CloseComms();
+                _msgHandlerNew.Dispose();
+            }
+
+            if (comms != null)
+            {
+                comms.Dispose();
+            }
+        }
+
         #region Dispose Events & Destroy
         /// <summary>
         /// This is called by the SIMPLSharpString destructor event. When a module is destroyed a function call is made to this function.
@@ -1370,25 +1378,15 @@ namespace Janus.Crestron.Arcam.STSeries
         /// <param name="disposing"></param>
         protected virtual void Dispose(bool disposing)
         {
-            // The disposed flag makes a second call do nothing. The timers are stopped, the
-            // handler's comms are closed before the handler is disposed, and then the TCP client
-            // is released.
+            // The disposed flag makes a second call do nothing. The timers are stopped before the
+            // handler and the TCP client are released.
             if (!disposed)
             {
                 this._netPollTimer.Stop();
                 this._sourceTimer.Stop();
                 this._volTimer.Stop();
 
-                if (_msgHandlerNew != null)
-                {
-                    _msgHandlerNew.CloseComms();
-                    _msgHandlerNew.Dispose();
-                }
-
-                if (comms != null)
-                {
-                    comms.Dispose();
-                }
+                releaseComms();
 
                 disposed = true;
             }
